@@ -96,7 +96,10 @@ namespace SynapseRack.ModularSystemV2
             }).AddTo(this);
 
             // The saved index is only a hint — resolve it against the live window
-            // list.
+            // list, where the saved name finds the window if it is still open.
+            int savedNameIndex = _sourceNames.IndexOf(windowCaptureModuleData.captureWindowName);
+            if (windowCaptureModuleData.captureWindowIndex >= 0 && savedNameIndex >= 0)
+                windowCaptureModuleData.captureWindowIndex = savedNameIndex;
             if (windowCaptureModuleData.captureWindowIndex < 0)
             {
                 // Force-notify so the subscription above runs even when the property already holds
@@ -154,8 +157,8 @@ namespace SynapseRack.ModularSystemV2
                 // A created RenderTexture's size cannot be changed; it is released, resized and
                 // created again.
                 captureRenderTexture.Release();
-                captureRenderTexture.width = _currentWindow.frame.width;
-                captureRenderTexture.height = _currentWindow.frame.height;
+                captureRenderTexture.width = (int)_currentWindow.frame.width;
+                captureRenderTexture.height = (int)_currentWindow.frame.height;
                 captureRenderTexture.Create();
                 
                 renderTextureOutput.OnNext(captureRenderTexture);
@@ -269,10 +272,17 @@ namespace SynapseRack.ModularSystemV2
         private void OnRefreshClicked()
         {
             RefreshWindowList();
+            // The index follows the captured window to its new position; the capture itself goes on.
+            int newIndex = _sourceNames.IndexOf(selectedWindowName.Value);
+            if (selectedIndex.Value >= 0 && newIndex >= 0)
+            {
+                _disableCallback = true;
+                selectedIndex.Value = newIndex;
+                _disableCallback = false;
+            }
             if (windowDropdown != null)
             {
-                // Choices are rebuilt from the saved name and the new titles; the index still
-                // refers to the old list position and may now point at a different title.
+                // Choices are rebuilt from the saved name and the new titles.
                 windowDropdown.choices = SourceDropdownChoices.Build(selectedWindowName.Value, _sourceNames);
                 windowDropdown.SetValueWithoutNotify(selectedIndex.Value >= 0 && selectedIndex.Value < _sourceNames.Count
                     ? _sourceNames[selectedIndex.Value] : NoneToken);
@@ -338,6 +348,8 @@ namespace SynapseRack.ModularSystemV2
         {
             _macCaptureSession?.Dispose();
             _macCaptureSession = null;
+            // Drops a publish still waiting, as the texture is destroyed below.
+            captureGeneration++;
 
             if (captureRenderTexture != null)
             {

@@ -73,6 +73,20 @@ public class WindowCaptureTests
     }
 
     [Fact]
+    public void TheWindowIsFoundByItsTitleAfterTheWindowsMove()
+    {
+        var node = AddNode();
+        WindowEndpoint(node).Setter("Browser");
+        var json = node.GetModuleDataJson();
+        TestScene.OpenWindows(("Editor", 640, 480), ("Terminal", 800, 600), ("Browser", 1280, 720));
+        node.GeneratedNode.Q<Button>().Click();
+
+        Assert.Equal("Browser", node.GeneratedNode.Q<DropdownField>().value);
+        Assert.Equal(2, node.selectedIndex.Value);
+        Assert.Equal("Browser", AddNode(json).selectedWindowName.Value);
+    }
+
+    [Fact]
     public void ASavedIndexBeyondTheWindowsCapturesWindowZero()
     {
         var node = AddNode("{\"captureWindowIndex\":5,\"captureWindowName\":\"Gone\"}");

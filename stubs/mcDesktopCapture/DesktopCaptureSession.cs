@@ -7,8 +7,8 @@ namespace mcDesktopCapture
 {
     public struct WindowFrame
     {
-        public int width;
-        public int height;
+        public float width;
+        public float height;
     }
 
     public class WindowProperty
