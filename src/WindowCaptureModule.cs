@@ -265,7 +265,7 @@ namespace SynapseRack.ModularSystemV2
             }).AddTo(this);
 
             wrapper.Add(windowDropdown);
-            SynapseRack.UIToolkit.ControlEndpointAnchors.Register(this, "window", windowDropdown);
+            ControlEndpointAnchors.Register(this, "window", windowDropdown);
             GeneratedNode.AddContent(wrapper);
         }
 
@@ -291,10 +291,10 @@ namespace SynapseRack.ModularSystemV2
 
         // Mirrors the Window DropdownField semantics exactly: empty name ⇒
         // deselect (-1, "None"). Never falls back to 0 on a name miss.
-        public override IEnumerable<SynapseRack.UIToolkit.ControlEndpoint> GetControlEndpoints()
+        public override IEnumerable<ControlEndpoint> GetControlEndpoints()
         {
             foreach (var ep in base.GetControlEndpoints()) yield return ep;
-            yield return new SynapseRack.UIToolkit.OptionsEndpoint(
+            yield return new OptionsEndpoint(
                 "window", "Window",
                 getter: () => selectedWindowName.Value ?? "",
                 setter: name =>
