@@ -319,8 +319,7 @@ namespace SynapseRack.ModularSystemV2
             windowCaptureModuleData = (WindowCaptureModuleData)md;
             windowCaptureModuleData.captureWindowIndex = selectedIndex.Value;
             windowCaptureModuleData.captureWindowName = selectedWindowName.Value;
-            md = windowCaptureModuleData;
-            return md;
+            return windowCaptureModuleData;
         }
 
         public override VisualElement CreateControlUI()
